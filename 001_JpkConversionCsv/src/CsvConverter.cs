@@ -32,9 +32,9 @@ namespace Jpk.Conversion.Csv
             {
                 var csv = new CsvHelper.CsvReader(new CsvHelper.CsvParser(reader) { Configuration = { Delimiter = ";" } });
 
-                // An empty file leaves formType null, so the result stays unsuccessful with
-                // FailureReason None.
-                if (csv.Read())
+                // An empty file, or a header with no data row, leaves formType null, so the result
+                // stays unsuccessful with FailureReason None.
+                if (csv.Read() && csv.ReadHeader() && csv.Read())
                 {
                     formType = GetFormType(csv, result);
                 }

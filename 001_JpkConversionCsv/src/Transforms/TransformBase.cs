@@ -44,9 +44,10 @@ namespace Jpk.Conversion.Csv.Transforms
                     csv.Configuration.Delimiter = ";";
                     // Consumes the header row; the first Read by the subclass then lands on the
                     // first data row.
+                    csv.Read();
                     csv.ReadHeader();
                     
-                    MapHeaders(csv.FieldHeaders);
+                    MapHeaders(csv.Context.HeaderRecord);
 
                     Transform(csv, outputWriter);
                 }
@@ -79,7 +80,7 @@ namespace Jpk.Conversion.Csv.Transforms
         protected static bool Read(CsvHelper.CsvReader reader)
         {
             // A false result ends the current section or the whole form.
-            return reader.Read() && reader.CurrentRecord != null;
+            return reader.Read() && reader.Context.Record != null;
         }
 
         protected string GetField(CsvHelper.CsvReader reader, string name)

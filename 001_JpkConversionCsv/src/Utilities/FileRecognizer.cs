@@ -20,7 +20,7 @@ namespace Jpk.Conversion.Csv.Utilities
         {
             // Both columns must exist in the header before their values are read; the first one
             // missing is reported.
-            var missingColumn = requiredColumns.FirstOrDefault(x => !reader.FieldHeaders.Contains(x));
+            var missingColumn = requiredColumns.FirstOrDefault(x => !reader.Context.HeaderRecord.Contains(x));
 
             if (missingColumn != null)
             {

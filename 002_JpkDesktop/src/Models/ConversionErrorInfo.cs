@@ -27,9 +27,9 @@ namespace Jpk.Desktop.Models
         {
             switch (conversionResult.FailureReason)
             {
-                case ConversionFailureReason.ValidationError:
+                case ConversionFailureReason.InvalidCsvHeader:
                     return "Nieprawidłowy plik CSV";
-                case ConversionFailureReason.UnsupportedFileType:
+                case ConversionFailureReason.MissingTransform:
                     return "Nieobsługiwany rodzaj pliku JPK";
             }
 

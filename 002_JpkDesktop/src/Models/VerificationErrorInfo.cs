@@ -28,15 +28,15 @@ namespace Jpk.Desktop.Models
         {
             switch (verificationResult.FailureReason)
             {
-                case VerificationFailureReason.InvalidXml:
+                case VerificationFailureReason.MalformedXml:
                     return "Nieprawidłowy plik XML";
-                case VerificationFailureReason.InvalidJpkXml:
+                case VerificationFailureReason.InvalidJpkHeader:
                     return "Nieprawidłowy plik JPK";
-                case VerificationFailureReason.UnsupportedJpk:
+                case VerificationFailureReason.MissingSchema:
                     return "Nieobsługiwany rodzaj pliku JPK";
-                case VerificationFailureReason.InvalidJpk:
+                case VerificationFailureReason.InvalidJpkContent:
                     return "Zawartość pliku JPK niezgodna ze schematem";
-                case VerificationFailureReason.InvalidMetadata:
+                case VerificationFailureReason.InvalidMetadataContent:
                     return "Zawartość pliku metadanych niezgodna ze schematem";
             }
             

@@ -1,0 +1,10 @@
+using Jpk.Conversion.Csv;
+
+namespace Jpk.Desktop.Contracts
+{
+    public interface IFileConversionService
+    {
+        ConversionResult ImportCsv(string filePath);
+        FormType[] GetSupportedFormTypes();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Jpk.Desktop.Models
+{
+    public enum DocumentPartState
+    {
+        Encrypted,
+        Uploaded
+    }
+}
