@@ -45,8 +45,9 @@ namespace Jpk.Desktop.Models
 
         public string GetDescription()
         {
-            // Each error goes on its own line after the reason line.
-            var errors = String.Join(Environment.NewLine, this.VerificationResult.Errors);
+            // Each error goes on its own line after the reason line; a result with no errors
+            // (a header or missing-schema failure) gives its details instead.
+            var errors = String.Join(Environment.NewLine, this.VerificationResult.Errors ?? new[] { this.VerificationResult.Details });
 
             // A null reason is joined as empty and leaves the first line blank.
             return String.Join(Environment.NewLine, ReasonMessage, errors);
