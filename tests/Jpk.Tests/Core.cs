@@ -28,11 +28,15 @@ namespace Jpk.Tests
         public readonly SentDocumentRepository Repository;
         public readonly DocumentJobService Jobs;
 
-        public Core()
+        /// <summary>
+        /// A part size other than the configured 60 MB lets a small file be sent in several parts.
+        /// </summary>
+        public Core(int maxPartSizeInBytes = 0)
         {
             Configuration.LoadConfiguration();
             FilePreparation = new FilePreparationService(Cryptography, new CompressionService(Storage), Storage);
-            Metadata = new MetadataService(Cryptography, FilePreparation, Xml, Storage, Configuration);
+            Metadata = new MetadataService(Cryptography, FilePreparation, Xml, Storage,
+                maxPartSizeInBytes > 0 ? new PartSize(maxPartSizeInBytes) : (IConfigurationService)Configuration);
             StorageApi = new StorageApiService(Json, new NoTelemetry());
             Cloud = new CloudService(Xml);
             Repository = new SentDocumentRepository(Storage, Json);
@@ -48,6 +52,13 @@ namespace Jpk.Tests
             var path = Path.Combine(files.Directory, fileName);
             Storage.MoveFile(result.OutputFilePath, path);
             return path;
+        }
+
+        private class PartSize : IConfigurationService
+        {
+            public PartSize(int bytes) { MaxPartSizeInBytes = bytes; }
+            public int MaxPartSizeInBytes { get; }
+            public void LoadConfiguration() { }
         }
 
         /// <summary>

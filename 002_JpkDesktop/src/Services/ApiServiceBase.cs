@@ -1,10 +1,16 @@
 using System;
+using System.Configuration;
 
 namespace Jpk.Desktop.Services
 {
     public abstract class ApiServiceBase
     {
-        private const string BaseUrl = "https://e-dokumenty.mf.gov.pl/api";
+        private const string DefaultBaseUrl = "https://e-dokumenty.mf.gov.pl/api";
+
+        /// <summary>
+        /// The appSettings key ApiBaseUrl points the program at another gateway address.
+        /// </summary>
+        private static readonly string BaseUrl = (ConfigurationManager.AppSettings["ApiBaseUrl"] ?? DefaultBaseUrl).TrimEnd('/');
 
         public ApiServiceBase()
         {
