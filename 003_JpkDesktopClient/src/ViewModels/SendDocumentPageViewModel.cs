@@ -266,25 +266,27 @@ namespace Jpk.Desktop.Client.ViewModels
                 return;
             }
             
-            // ReadyToSign pauses the chain so the user can sign the metadata file. Sent stores the
-            // reference number and then keeps going. Completed ends the chain.
-            if (documentJob.State == DocumentJobState.ReadyToSign)
+            // MetadataGenerated pauses the chain so the user can sign the metadata file.
+            // UploadInitiated stores the reference number and then keeps going. UploadFinished ends
+            // the chain.
+            if (documentJob.State == DocumentJobState.MetadataGenerated)
             {
                 MetadataFileName = storageService.GetFileName(DocumentJob.MetadataPath);
             }
-            else if (documentJob.State == DocumentJobState.Sent)
+            else if (documentJob.State == DocumentJobState.UploadInitiated)
             {
                 ReferenceNumber = documentJob.ReferenceNumber;
                 SaveDocumentInfo(documentJob);
             }
-            else if (documentJob.State == DocumentJobState.Completed)
+            else if (documentJob.State == DocumentJobState.UploadFinished)
             {
                 GoToState(SuccessStateName, true);
             }
 
             // Every other state moves the job on by one more step. When that step completes, this
-            // handler runs again, so the steps follow each other until ReadyToSign or Completed.
-            if (DocumentJob.State != DocumentJobState.ReadyToSign && DocumentJob.State != DocumentJobState.Completed)
+            // handler runs again, so the steps follow each other until MetadataGenerated or
+            // UploadFinished.
+            if (DocumentJob.State != DocumentJobState.MetadataGenerated && DocumentJob.State != DocumentJobState.UploadFinished)
             {
                 await ContinueJobAsync(DocumentJob, jobCancellationTokenSource.Token);
             }
@@ -295,8 +297,8 @@ namespace Jpk.Desktop.Client.ViewModels
         }
 
         /// <summary>
-        /// The reference number is stored as soon as the Sent state is reached, before the job
-        /// reaches Completed.
+        /// The reference number is stored as soon as the UploadInitiated state is reached, before
+        /// the job reaches UploadFinished.
         /// </summary>
         private void SaveDocumentInfo(DocumentJob documentJob)
         {
@@ -354,7 +356,7 @@ namespace Jpk.Desktop.Client.ViewModels
                     OnResume();
                 }, null,
                     details: e.ToString(),
-                    message: "Upewnij się że masz połączenie z internetem i spróbuj ponownie.");
+                    content: "Upewnij się że masz połączenie z internetem i spróbuj ponownie.");
             }
             catch (Exception e)
             {
@@ -367,15 +369,15 @@ namespace Jpk.Desktop.Client.ViewModels
                     OnResume();
                 }, null,
                     details: e.ToString(),
-                    message: e.Message);
+                    content: e.Message);
             }
         }
 
         private string GetProgressMessage(DocumentJobState state)
         {
-            // States up to and including ReadyToSign belong to metadata generation. Every later
-            // state is part of sending.
-            if (new []{DocumentJobState.Start, DocumentJobState.ReadyToSignAcknowledged, DocumentJobState.ReadyToSign}.Contains(state))
+            // States up to and including MetadataGenerated belong to metadata generation. Every
+            // later state is part of sending.
+            if (new []{DocumentJobState.Created, DocumentJobState.GeneratingMetadata, DocumentJobState.MetadataGenerated}.Contains(state))
             {
                 return "Generowanie metadanych...";
             }

@@ -13,12 +13,15 @@ namespace Jpk.Desktop.Client.ViewModels
             set { SetProperty(ref versionNumber, value); }
         }
 
+        public RelayCommand RestartCommand { get; }
+
         public UpdatePageViewModel(
             IDependencyResolver resolver,
             IUpdateService updateService)
             : base(resolver)
         {
             this.updateService = updateService;
+            RestartCommand = new RelayCommand(updateService.RestartApp);
         }
 
         public override void OnNavigatedTo(FirstFloor.ModernUI.Windows.Navigation.NavigationType navigationType, string parameter)

@@ -1,0 +1,7 @@
+namespace Jpk.Desktop.Client.Contracts
+{
+    public interface IConnectivityService
+    {
+        bool IsConnected { get; }
+    }
+}

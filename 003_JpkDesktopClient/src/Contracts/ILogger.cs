@@ -1,0 +1,9 @@
+using System;
+
+namespace Jpk.Desktop.Client.Contracts
+{
+    public interface ILogger
+    {
+        void LogException(Exception exception);
+    }
+}
