@@ -38,8 +38,9 @@ namespace Jpk.Tests
         {
             using (var files = new TestFiles())
             {
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", files.Directory);
                 var core = new Core();
+                // The history file of earlier runs (test.runsettings keeps it out of the user's folder).
+                core.Storage.DeleteFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JPK Data", "DocumentHistory.json"));
                 var job = await SignedJob(core, files);
 
                 await core.Jobs.ContinueJobAsync(job, CancellationToken.None);
