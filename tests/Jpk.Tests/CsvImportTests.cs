@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Jpk.Conversion.Csv;
+using Jpk.Desktop.Models;
 using Jpk.Desktop.Services;
 using Xunit;
 
@@ -70,6 +71,7 @@ namespace Jpk.Tests
                 var noCode = Import(Csv(files, "wersjaSchemy;KodFormularza\r\n1-0;JPK_VAT\r\n"));
                 Assert.Equal(ConversionFailureReason.InvalidCsvHeader, noCode.FailureReason);
                 Assert.Contains("kodSystemowy", noCode.Details);
+                Assert.StartsWith("Nieprawidłowy plik CSV", new ConversionErrorInfo(noCode).GetDescription());
 
                 var emptyVersion = Import(Csv(files, "kodSystemowy;wersjaSchemy\r\nJPK_VAT (1);\r\n"));
                 Assert.Equal(ConversionFailureReason.InvalidCsvHeader, emptyVersion.FailureReason);
@@ -78,6 +80,7 @@ namespace Jpk.Tests
                 Assert.False(unknown.Success);
                 Assert.Equal(ConversionFailureReason.MissingTransform, unknown.FailureReason);
                 Assert.Equal("Kod: JPK_FA (1), wersja: 1-0", unknown.Details);
+                Assert.StartsWith("Nieobsługiwany rodzaj pliku JPK", new ConversionErrorInfo(unknown).GetDescription());
             }
         }
 

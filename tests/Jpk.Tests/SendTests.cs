@@ -121,8 +121,13 @@ namespace Jpk.Tests
                 Assert.Equal(DocumentJobState.UploadFinished, job.State);
                 Assert.Equal(200, (await core.StorageApi.GetStatusAsync(job.ReferenceNumber)).Content.Code);
 
-                var unknown = await core.StorageApi.GetStatusAsync("nieznany");
-                Assert.Equal(300, unknown.Content.Code);
+                var unknown = new SentDocument { ReferenceNumber = "nieznany" };
+                Assert.Equal(300, Refresh(core, unknown).Code);
+                Assert.True(unknown.IsProcessed);
+                unknown.Status.Code = 400;
+                Assert.False(unknown.IsProcessed);
+                unknown.Status.Code = 415;
+                Assert.True(unknown.IsProcessed);
             }
         }
     }
