@@ -25,11 +25,11 @@ namespace Jpk.Tests
         }
 
         /// <summary>
-        /// Copies a file from Data into the folder under a new name, or under its own.
+        /// Copies a file from Data into the folder.
         /// </summary>
-        public string CopyData(string dataFileName, string fileName = null)
+        public string CopyData(string dataFileName)
         {
-            var path = Path.Combine(Directory, fileName ?? dataFileName);
+            var path = Path.Combine(Directory, dataFileName);
             File.Copy(Path.Combine(BaseDirectory, "Data", dataFileName), path, true);
             return path;
         }

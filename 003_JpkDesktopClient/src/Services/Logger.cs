@@ -9,6 +9,8 @@ namespace Jpk.Desktop.Client.Services
     /// </summary>
     public class Logger : ILogger
     {
+        private static readonly object writeLock = new object();
+
         private readonly string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JPK Data", "log.txt");
 
         public void LogException(Exception exception)
@@ -16,7 +18,7 @@ namespace Jpk.Desktop.Client.Services
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-                lock (filePath)
+                lock (writeLock)
                 {
                     File.AppendAllText(filePath, $"{DateTimeOffset.Now:o} {exception}{Environment.NewLine}");
                 }
