@@ -56,6 +56,29 @@ namespace Jpk.Tests
         }
 
         [Fact]
+        public void ImportCsv_WithoutSaleRows_KeepsThePurchaseRows()
+        {
+            using (var files = new TestFiles())
+            {
+                var lines = File.ReadAllLines(files.CopyData("JPK_VAT_2016-10.csv"));
+                var saleControl = lines[5];
+
+                // The first purchase row follows the address row, or a sale control row of no rows.
+                var noSales = lines.Take(4).Concat(lines.Skip(6));
+                var zeroSales = lines.Take(4).Concat(new[] { saleControl.Replace(";1;230,00;", ";0;0,00;") }).Concat(lines.Skip(6));
+
+                foreach (var content in new[] { noSales, zeroSales })
+                {
+                    var root = XDocument.Load(Import(Csv(files, string.Join("\r\n", content))).OutputFilePath).Root;
+                    Assert.Empty(root.Elements(Jpk + "SprzedazWiersz"));
+                    Assert.Null(root.Element(Jpk + "SprzedazCtrl"));
+                    Assert.Equal("FZ/7/2016", root.Elements(Jpk + "ZakupWiersz").Single().Element(Jpk + "NrFaktury").Value);
+                    Assert.Equal("1", root.Element(Jpk + "ZakupCtrl").Element(Jpk + "LiczbaWierszyZakupow").Value);
+                }
+            }
+        }
+
+        [Fact]
         public void ImportCsv_FailsWithReasonsForBadHeaders()
         {
             using (var files = new TestFiles())

@@ -37,8 +37,8 @@ namespace Jpk.Conversion.Csv.Transforms
             // address row.
             writer.WriteEndElement();
 
-            WriteSaleRows(reader, writer);
-            WritePurchaseRows(reader, writer);
+            bool saleRowsWritten = WriteSaleRows(reader, writer);
+            WritePurchaseRows(reader, writer, saleRowsWritten);
         }
 
         private void WriteHeader(CsvReader reader, XmlWriter writer)
@@ -90,7 +90,7 @@ namespace Jpk.Conversion.Csv.Transforms
             writer.WriteEndElement();
         }
 
-        private void WriteSaleRows(CsvReader reader, XmlWriter writer)
+        private bool WriteSaleRows(CsvReader reader, XmlWriter writer)
         {
             int written = 0;
 
@@ -125,6 +125,8 @@ namespace Jpk.Conversion.Csv.Transforms
             {
                 WriteSaleControlRow(reader, writer);
             }
+
+            return written > 0;
         }
 
         private void WriteSaleControlRow(CsvReader reader, XmlWriter writer)
@@ -135,14 +137,16 @@ namespace Jpk.Conversion.Csv.Transforms
             writer.WriteEndElement();
         }
 
-        private void WritePurchaseRows(CsvReader reader, XmlWriter writer)
+        private void WritePurchaseRows(CsvReader reader, XmlWriter writer, bool saleRowsWritten)
         {
             int written = 0;
 
-            // If no sale row was written, the row that stopped the sale loop has already been
-            // consumed and is not seen here.
-            while (Read(reader) && !string.IsNullOrEmpty(GetField(reader, "LpZakupu")) && string.IsNullOrEmpty(GetField(reader, "LiczbaWierszyZakupow")))
+            // If no sale row was written, the row that stopped the sale loop was not taken as a
+            // control row: when it is a purchase row, it is the first one here; else it is skipped.
+            bool unreadPurchaseRow = !saleRowsWritten && reader.Context.Record != null && !string.IsNullOrEmpty(GetField(reader, "LpZakupu"));
+            while ((unreadPurchaseRow || Read(reader)) && !string.IsNullOrEmpty(GetField(reader, "LpZakupu")) && string.IsNullOrEmpty(GetField(reader, "LiczbaWierszyZakupow")))
             {
+                unreadPurchaseRow = false;
                 writer.WriteStartElement("ZakupWiersz");
                 writer.WriteAttributeString("typ", GetField(reader, "typZakupu"));
 
