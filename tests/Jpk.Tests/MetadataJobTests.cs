@@ -73,7 +73,7 @@ namespace Jpk.Tests
                 Assert.True(signatures.Length > 1);
                 Assert.Equal(Enumerable.Range(1, signatures.Length), signatures.Select(x => x.OrdinalNumber));
                 Assert.Equal(signatures.Select(x => $"JPK_VAT_2016-10.xml.zip.part{x.OrdinalNumber}.aes"), signatures.Select(x => x.FileName));
-                Assert.All(signatures.Take(signatures.Length - 1), x => Assert.Equal(500, x.ContentLength));
+                Assert.All(signatures, x => Assert.Equal(new FileInfo(x.FilePath).Length, x.ContentLength));
                 Assert.False(File.Exists(jpk + ".zip"));
 
                 var joined = new MemoryStream();
@@ -81,7 +81,7 @@ namespace Jpk.Tests
                 {
                     Assert.Equal(Convert.ToBase64String(MD5.Create().ComputeHash(File.ReadAllBytes(signature.FilePath))), signature.HashValue.Hash);
                     var plain = File.ReadAllBytes(core.Cryptography.DecryptFileWithAES256(signature.FilePath, key, iv));
-                    Assert.Equal(signature.ContentLength, plain.Length);
+                    Assert.True(signature.OrdinalNumber == signatures.Length ? plain.Length <= 500 : plain.Length == 500);
                     joined.Write(plain, 0, plain.Length);
                 }
                 joined.Position = 0;

@@ -49,6 +49,8 @@ namespace Jpk.Desktop.Services
                 storageService.DeleteFile(originalFilePath);
 
                 fileSignature.FileName = storageService.GetFileName(encryptedFilePath);
+                // The declared size is the encrypted part's, which AES padding makes larger.
+                fileSignature.ContentLength = (int)storageService.GetFileSize(encryptedFilePath);
 
                 using (var fileStream = File.OpenRead(encryptedFilePath))
                 {
