@@ -469,7 +469,9 @@ namespace Jpk.Desktop.Client.ViewModels
 						// The suggested name is the CSV name with an .xml extension. For example,
 						// "dane.csv" becomes "dane.xml".
 						var jpkFileName = storageService.GetFileNameWithoutExtension(csvFilePath) + ".xml";
-						var savePath = dialogService.ShowFileSaveDialog(jpkFileName, "Pliki JPK|*.xml", storageService.GetDirectoryName(csvFilePath));
+						// The save dialog needs the UI thread; Run waits until it has closed.
+						string savePath = null;
+						dispatcher.Run(() => savePath = dialogService.ShowFileSaveDialog(jpkFileName, "Pliki JPK|*.xml", storageService.GetDirectoryName(csvFilePath)));
 						if (!string.IsNullOrEmpty(savePath))
 						{
 							storageService.MoveFile(result.OutputFilePath, savePath);

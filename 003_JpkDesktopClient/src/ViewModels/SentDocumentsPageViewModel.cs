@@ -117,6 +117,8 @@ namespace Jpk.Desktop.Client.ViewModels
             {
                 mode = SentDocumentsListMode.Processed;
                 Title = "Dokumenty przetworzone";
+                // Made again here, because an earlier navigation in active mode removed it.
+                ExportUpoCommand = new RelayCommand(OnExportUpo, () => !string.IsNullOrEmpty(SelectedDocument?.Status?.Upo));
             }
 
             ActiveModeVisibility = mode == SentDocumentsListMode.Active ? Visibility.Visible : Visibility.Collapsed;
@@ -238,7 +240,9 @@ namespace Jpk.Desktop.Client.ViewModels
             }
             catch (StorageException)
             {
-                return new List<SentDocument>();
+                // Rethrown for the error indicator: an empty list in its place would be saved over
+                // the stored documents by the status refresh.
+                throw;
             }
         }
 
