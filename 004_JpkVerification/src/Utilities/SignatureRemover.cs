@@ -65,8 +65,8 @@ namespace Jpk.Verification.Utilities
                 documentReference = references.FirstOrDefault(x => x.Attribute(_typeName) == null);
             }
 
-            // Throws NullReferenceException when neither kind of reference exists.
-            objectId = documentReference.Attribute(_uriName)?.Value;
+            // With neither kind of reference there is no URI either, which is reported below.
+            objectId = documentReference?.Attribute(_uriName)?.Value;
 
             if (objectId == null)
             {
