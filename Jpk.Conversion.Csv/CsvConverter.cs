@@ -83,7 +83,7 @@ namespace Jpk.Conversion.Csv
 
         private ICsvToJpkTransform GetTransform(FormType formType, ConversionResult result)
         {
-            var transform = transformLoader.GetTransfom(formType);
+            var transform = transformLoader.GetTransform(formType);
 
             if (transform == null)
             {

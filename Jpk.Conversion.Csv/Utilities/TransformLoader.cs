@@ -19,7 +19,7 @@ namespace Jpk.Conversion.Csv.Utilities
             };
         }
 
-        public ICsvToJpkTransform GetTransfom(FormType formType)
+        public ICsvToJpkTransform GetTransform(FormType formType)
         {
             // Returns null when nothing matches; comparison is ordinal and case-sensitive, so
             // "1-0" does not match "1.0".
