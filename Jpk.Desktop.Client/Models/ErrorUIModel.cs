@@ -8,7 +8,6 @@ namespace Jpk.Desktop.Client.Models
   /// </summary>
   public class ErrorUIModel : BindableBase
   {
-    #region Propfull_section(region, rule="hard")
     private bool isVisible;
 
     public bool IsVisible
@@ -95,6 +94,5 @@ namespace Jpk.Desktop.Client.Models
         SetProperty(ref cancelCommand, value);
       }
     }
-    #endregion Propfull_section
   }
 }

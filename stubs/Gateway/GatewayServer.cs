@@ -1,5 +1,5 @@
 // STAND-IN: the tax authority's e-document gateway (storage API) and the blob storage it hands out
-// addresses for, which can't be had here. It serves the calls the client makes (README, PLAN.md):
+// addresses for, which can't be had here. It serves the calls the client makes (README):
 //   POST .../storage/inituploadsigned   signed metadata -> reference number and upload targets
 //   PUT  .../blob/{name}                 one encrypted part, checked against its Content-MD5
 //   POST .../storage/finishupload        closes the session once every part has arrived
