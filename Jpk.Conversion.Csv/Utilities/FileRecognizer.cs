@@ -27,10 +27,8 @@ namespace Jpk.Conversion.Csv.Utilities
                 throw new InvalidFormException($"Missing '{missingColumn}' column.");
             }
 
-            FormType formType;
-
             // Values come from the current record, so the caller must have called Read first.
-            formType = new FormType
+            var formType = new FormType
             {
                 Code = reader.GetField("kodSystemowy"),
                 Version = reader.GetField("wersjaSchemy")

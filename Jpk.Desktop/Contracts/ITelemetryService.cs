@@ -18,7 +18,7 @@ namespace Jpk.Desktop.Contracts
         /// </summary>
         public static void TrackException(this ITelemetryService telemetryService, Exception exception, params KeyValuePair<string, string>[] properties)
         {
-            telemetryService.TrackException(exception, (IEnumerable<KeyValuePair<string, string>>)properties);
+            telemetryService.TrackException(exception, properties);
         }
     }
 }

@@ -99,7 +99,7 @@ namespace Jpk.Desktop.Services
                                 currentFileSize += bytesRead;
 
                                 outputFileStream.Write(buffer, 0, bytesRead);
-                            } while (bytesRead > 0 & currentFileSize < partSizeInBytes);
+                            } while (bytesRead > 0 && currentFileSize < partSizeInBytes);
                         }
 
                         FileSignature fileSignature = new FileSignature

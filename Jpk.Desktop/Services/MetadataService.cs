@@ -113,8 +113,7 @@ namespace Jpk.Desktop.Services
         private string GetEncryptionKey(byte[] key)
         {
             byte[] encryptedKey = cryptographyService.EncryptWithRSA(key, "public-key-prd.pem");
-            string base64EncryptedKey = Convert.ToBase64String(encryptedKey);
-            return base64EncryptedKey;
+            return Convert.ToBase64String(encryptedKey);
         }
 
         private string GetJpkFileHash(string jpkFilePath)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -8,7 +9,6 @@ using Jpk.Desktop.Client.Contracts;
 using Jpk.Desktop.Models.Dto;
 using Jpk.Desktop.Contracts;
 using Jpk.Desktop.Rest;
-using Exception = System.Exception;
 
 namespace Jpk.Desktop.Services
 {

@@ -21,9 +21,7 @@ namespace Jpk.Desktop.Services
 
             using (var reader = XmlReader.Create(new StringReader(value), readerSettings))
             {
-                var result = (T)xmlSerializer.Deserialize(reader);
-
-                return result;
+                return (T)xmlSerializer.Deserialize(reader);
             }
         }
 

@@ -55,7 +55,6 @@ namespace Jpk.Verification.Utilities
             }
 
             var references = signatureElement.Descendants(_dsReferenceName).ToArray();
-            string objectId = string.Empty;
 
             // Prefers a reference typed as an Object, then falls back to the first untyped
             // reference.
@@ -66,7 +65,7 @@ namespace Jpk.Verification.Utilities
             }
 
             // With neither kind of reference there is no URI either, which is reported below.
-            objectId = documentReference?.Attribute(_uriName)?.Value;
+            var objectId = documentReference?.Attribute(_uriName)?.Value;
 
             if (objectId == null)
             {

@@ -20,14 +20,12 @@ namespace Jpk.Verification.Utilities
         /// </summary>
         public bool IsSigned(string filePath)
         {
-            var path = filePath;
-
             var xmlReaderSettings = new XmlReaderSettings()
             {
                 IgnoreWhitespace = true
             };
             
-            using (var reader = XmlReader.Create(path, xmlReaderSettings))
+            using (var reader = XmlReader.Create(filePath, xmlReaderSettings))
             {
                 while(reader.Read())
                 {
