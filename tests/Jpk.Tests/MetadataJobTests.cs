@@ -6,6 +6,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
+using Gateway;
 using Jpk.Desktop.Messages;
 using Jpk.Desktop.Models;
 using Jpk.Verification;
@@ -43,7 +44,7 @@ namespace Jpk.Tests
                 Assert.Equal(Convert.ToBase64String(MD5.Create().ComputeHash(File.ReadAllBytes(part.Path))), signatures[0].HashValue.Hash);
 
                 // The gateway's side: unwrap the AES key, decrypt the part and unzip it.
-                var key = core.Cryptography.DecryptWithRSA(Convert.FromBase64String(job.Metadata.EncryptionKey.Key), Path.Combine(TestFiles.BaseDirectory, "gateway-key.pfx"), "stand-in");
+                var key = core.Cryptography.DecryptWithRSA(Convert.FromBase64String(job.Metadata.EncryptionKey.Key), Path.Combine(TestFiles.BaseDirectory, "gateway-key.pfx"), GatewayServer.KeyPassword);
                 var iv = Convert.FromBase64String(job.Metadata.DocumentList[0].FileSignatureList.Encryption.AES.IV.Vector);
                 var zipPath = core.Cryptography.DecryptFileWithAES256(part.Path, key, iv);
                 using (var zip = ZipFile.OpenRead(zipPath))

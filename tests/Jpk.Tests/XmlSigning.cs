@@ -36,7 +36,7 @@ namespace Jpk.Tests
         {
             var holder = new XmlDocument().CreateElement("holder");
             holder.AppendChild(holder.OwnerDocument.CreateTextNode(Convert.ToBase64String(File.ReadAllBytes(metadataPath))));
-            var dataObject = new DataObject { Id = "metadata", Encoding = "http://www.w3.org/2000/09/xmldsig#base64", Data = holder.ChildNodes };
+            var dataObject = new DataObject { Id = "metadata", Encoding = SignedXml.XmlDsigBase64TransformUrl, Data = holder.ChildNodes };
 
             var signedXml = new SignedXml { SigningKey = new RSACryptoServiceProvider(2048) };
             signedXml.AddObject(dataObject);
